@@ -1,0 +1,40 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+
+namespace IAStorIcon
+{
+    /// <summary>
+    /// Renderer that draws a visible frame behind menu check marks when Windows high contrast is
+    /// on.
+    /// </summary>
+    class MyRenderer : ToolStripProfessionalRenderer
+    {
+        protected override void OnRenderItemCheck(ToolStripItemImageRenderEventArgs e)
+        {
+            base.OnRenderItemCheck(e);
+            if ((e != null) && (e.Item is ToolStripMenuItem) && SystemInformation.HighContrast)
+            {
+                Color color1 = SystemColors.MenuHighlight;
+                // A black highlight would hide the black frame, so white is used in its place.
+                if (color1.ToArgb() == Color.Black.ToArgb())
+                {
+                    color1 = Color.White;
+                }
+                // The outer 20x20 box and the inner 18x18 box sit one pixel inside it, leaving a
+                // one-pixel frame; the check image is drawn at offset 5,3.
+                Rectangle rectangle1 = new Rectangle(3, 1, 20, 20);
+                Rectangle rectangle2 = new Rectangle(4, 2, 18, 18);
+                using (SolidBrush brush1 = new SolidBrush(SystemColors.WindowFrame))
+                {
+                    using (SolidBrush brush2 = new SolidBrush(color1))
+                    {
+                        e.Graphics.FillRectangle(brush1, rectangle1);
+                        e.Graphics.FillRectangle(brush2, rectangle2);
+                        e.Graphics.DrawImage(e.Image, new Point(5, 3));
+                    }
+                }
+            }
+        }
+    }
+}
