@@ -33,6 +33,11 @@ namespace IAStorIcon
         /// Holds the time the current balloon is expected to end, not the time it started.
         /// </summary>
         DateTime mLastMessage = DateTime.Now;
+        /// <summary>
+        /// Set while a balloon is being shown: Mono closes the previous balloon window then, even
+        /// one that has already closed, and reports that close, which must not show the next one.
+        /// </summary>
+        bool mShowing;
         
 
         /// <summary>
@@ -65,6 +70,8 @@ namespace IAStorIcon
         {
             lock (this.mQueue)
             {                
+                if (this.mShowing)
+                    return;
                 // Shows the next queued balloon; only when the queue is empty is the display
                 // marked idle.
                 if (this.mQueue.Count > 0)
@@ -107,7 +114,15 @@ namespace IAStorIcon
         private void displayBalloon(BalloonInfo info)
         {
             this.mCurrentDisplayInfo = info;
-            this.mIcon.ShowBalloonTip(this.DisplayTime, info.Title, info.Description, info.Icon);
+            this.mShowing = true;
+            try
+            {
+                this.mIcon.ShowBalloonTip(this.DisplayTime, info.Title, info.Description, info.Icon);
+            }
+            finally
+            {
+                this.mShowing = false;
+            }
             // Stores the expected end time, for example 9000 ms after now, which Post compares
             // with the current time.
             this.mLastMessage = DateTime.Now.AddMilliseconds(this.DisplayTime);

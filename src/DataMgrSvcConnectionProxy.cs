@@ -1,5 +1,4 @@
 using IAStorDataMgrSvcInterfaces;
-using IAStorCommon.DataLogger;
 using System.ServiceModel;
 
 namespace IAStorIcon
@@ -17,7 +16,7 @@ namespace IAStorIcon
         /// </summary>
         /// <param name="instance">The callback instance for the DuplexClientBase</param>
 	    public DataMgrSvcConnectionProxy(ISubscriber instance) :
-		    base(instance)
+		    base(instance, "*")
 	    {
 	    }
 

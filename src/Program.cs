@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using IAStorCommon.IAStorDataMgrSvc;
 using System.ServiceModel;
 using IAStorDataMgrSvcInterfaces;
-using IAStorCommon.DataLogger;
 using IAStorCommon;
 using IAStorUtil;
 

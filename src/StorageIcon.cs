@@ -229,7 +229,8 @@ namespace IAStorIcon
             if (_storageIconStopping)
                 return;
             // The reconnect loop runs on a pool thread so the UI thread is not blocked while the
-            // service is down; it sets icon and menu text from this thread.
+            // service is down; it sets icon and menu text on mMenu's thread, because Mono redraws
+            // the icon there and fails when the icon changes under it.
             ThreadPool.QueueUserWorkItem(o =>
             {
                                 // Checked under myLock by Channel_ClosedOrFaulted, so faults
@@ -262,15 +263,18 @@ namespace IAStorIcon
                                             //Get the platform type.
                                             mServerPlatform = mServerProxy.GetServerBit();
 
-                                            mMenuTitle.Text = PlatformString;
+                                            mMenu.Invoke((MethodInvoker)delegate
+                                            {
+                                                mMenuTitle.Text = PlatformString;
 
-                                            mIcon.Text = PlatformString;
-                                            mIcon.Icon = mNormalIcon;
-                                            tryRequired = false;
+                                                mIcon.Text = PlatformString;
+                                                mIcon.Icon = mNormalIcon;
+                                                tryRequired = false;
 
-                                            //Get the system state using the full request message and 
-                                            //display the balloon.
-                                            PublishOnlineState();
+                                                //Get the system state using the full request message and 
+                                                //display the balloon.
+                                                PublishOnlineState();
+                                            });
                                         }
 
                                         //Mostly used for debugging:
@@ -281,11 +285,14 @@ namespace IAStorIcon
                                         // the non-server platform.
                                         if (!String.IsNullOrEmpty(platformOverride))
                                         {
-                                            mServerPlatform = platformOverride.Equals("server");
-                                            mMenuTitle.Text = PlatformString;
+                                            mMenu.Invoke((MethodInvoker)delegate
+                                            {
+                                                mServerPlatform = platformOverride.Equals("server");
+                                                mMenuTitle.Text = PlatformString;
 
-                                            mIcon.Text = PlatformString;
-                                            mIcon.Icon = mNormalIcon;
+                                                mIcon.Text = PlatformString;
+                                                mIcon.Icon = mNormalIcon;
+                                            });
                                         }
 
 
@@ -379,6 +386,14 @@ namespace IAStorIcon
         /// </summary>
         private void mPublisherClient_MessageEventHandler(object sender, ServiceMessageEventArgs e)
         {
+            // Handled on mMenu's thread, which draws the icon and shows balloons; the service
+            // thread does not wait.
+            if (mMenu.InvokeRequired)
+            {
+                mMenu.BeginInvoke(new EventHandler<ServiceMessageEventArgs>(mPublisherClient_MessageEventHandler), sender, e);
+                return;
+            }
+
             StringBuilder logStr = new StringBuilder();
 
             logStr.AppendFormat("TRAY got message with severity {0}", e.Severity.ToString());
@@ -469,6 +484,7 @@ namespace IAStorIcon
             mMenu.Items.Add(mMenuShowError);
 
             mMenu.Items.Add(mOpenUIConsole);
+            addCloseTrayIcon();
 
             // An explicit flow direction from the resources takes precedence; when none is given,
             // the current UI culture decides.
