@@ -27,7 +27,7 @@ namespace IAStorDataMgrSvc
 
         public bool ServerBit { get; set; }
 
-        public SystemStateType SystemState { get; set; }
+        public SystemStateType SystemState { get; set; } = SystemStateType.Normal;
 
         public int SubscriberCount
         {
