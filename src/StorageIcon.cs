@@ -231,19 +231,21 @@ namespace IAStorIcon
             // The reconnect loop runs on a pool thread so the UI thread is not blocked while the
             // service is down; it sets icon and menu text on mMenu's thread, because Mono redraws
             // the icon there and fails when the icon changes under it.
+            // Set before the loop is queued and checked under myLock by Channel_ClosedOrFaulted,
+            // so faults raised before or while this loop runs do not queue another loop.
+            mTryingSubscription = true;
             ThreadPool.QueueUserWorkItem(o =>
             {
-                                // Checked under myLock by Channel_ClosedOrFaulted, so faults
-                                // raised while this loop is running do not queue another loop.
-                                mTryingSubscription = true;
                                 bool tryRequired = true;
-                                while (tryRequired)
+                                // Stop ends the loop, so no proxy is built or subscribed after it.
+                                while (tryRequired && !_storageIconStopping)
                                 {
                                     try
                                     {
-                                        // Each attempt rebuilds the proxy from scratch, because a
-                                        // faulted WCF channel cannot be reopened.
+                                        // Each attempt releases the old proxy and rebuilds it from
+                                        // scratch, because a faulted WCF channel cannot be reopened.
                                         tearDownService();
+                                        mServerProxy.Abort();
 
                                         setUpService();
 
@@ -282,8 +284,9 @@ namespace IAStorIcon
                                         string platformOverride = System.Configuration.ConfigurationManager.AppSettings["platform"];
                                         // A non-empty "platform" app setting overrides what the
                                         // service reported; any value other than "server" selects
-                                        // the non-server platform.
-                                        if (!String.IsNullOrEmpty(platformOverride))
+                                        // the non-server platform. It applies only once subscribed,
+                                        // so a failed attempt keeps showing the service as down.
+                                        if (!tryRequired && !String.IsNullOrEmpty(platformOverride))
                                         {
                                             mMenu.Invoke((MethodInvoker)delegate
                                             {
@@ -436,8 +439,9 @@ namespace IAStorIcon
                 }
             }
 
-            // The localised format string may not match the event arguments; an ArgumentException
-            // falls back to the platform name as the tooltip.
+            // The localised format string may not match the event arguments; a FormatException, or
+            // an ArgumentException such as a tooltip that is too long, falls back to the platform
+            // name as the tooltip.
             try
             {
                 if (e.SystemEvent.EventArguments != null)
@@ -450,6 +454,10 @@ namespace IAStorIcon
                 }
             }
             catch (ArgumentException)
+            {
+                mIcon.Text = PlatformString;
+            }
+            catch (FormatException)
             {
                 mIcon.Text = PlatformString;
             }
@@ -739,11 +747,12 @@ namespace IAStorIcon
 
                 _watcher.Changed += Watcher_Changed;
             }
-            catch (IOException)
+            catch (Exception ex) when (ex is IOException || ex is ArgumentException)
             {
+                // A missing folder makes the Path setter throw an ArgumentException.
                 MessageBox.Show("File not found", "Failure", MessageBoxButtons.OK, MessageBoxIcon.Error,
                     MessageBoxDefaultButton.Button1,
-                    MessageBoxOptions.RtlReading);
+                    CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft ? MessageBoxOptions.RtlReading : 0);
 
             }
 
@@ -873,10 +882,20 @@ namespace IAStorIcon
                 //Calling unsubcribe here ensures unsubscribe will happen.
                 //In cases where user hits Exit Storage, this will be a 
                 //duplicate call.
-                mServerProxy.Unsubscribe();
-                // Unsubscribe is not wrapped in a try, so a failure there skips Close and leaves
-                // mDisposed false.
-                mServerProxy.Close();
+                // A faulted or already closed proxy is aborted instead, which releases it as well.
+                try
+                {
+                    mServerProxy.Unsubscribe();
+                    mServerProxy.Close();
+                }
+                catch (CommunicationException)
+                {
+                    mServerProxy.Abort();
+                }
+                catch (ObjectDisposedException)
+                {
+                    mServerProxy.Abort();
+                }
             }
 
             mDisposed = true;

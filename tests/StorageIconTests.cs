@@ -125,6 +125,15 @@ namespace IAStorIcon.Tests
             StartTray();
             Assert.Equal("Storage Manager (server)", TrayIcon.Text);
             Assert.Equal("Storage Manager (server)", ((ToolStripLabel)Field(mTray, "mMenuTitle")).Text);
+
+            // Closed and Faulted come back to back when the link drops: one reconnect, not two.
+            int subscribers = mService.SubscriberCount;
+            MethodInfo lost = typeof(StorageIcon).GetMethod("Channel_ClosedOrFaulted", BindingFlags.NonPublic | BindingFlags.Instance);
+            lost.Invoke(mTray, new object[] { null, EventArgs.Empty });
+            Assert.True((bool)Field(null, "mTryingSubscription"));
+            lost.Invoke(mTray, new object[] { null, EventArgs.Empty });
+            WaitFor(() => !(bool)Field(null, "mTryingSubscription"));
+            Assert.Equal(subscribers + 1, mService.SubscriberCount);
         }
 
         [Fact]
@@ -158,6 +167,17 @@ namespace IAStorIcon.Tests
             mService.Publish(degraded);
             WaitFor(() => TrayIcon.Text == "Volume Vol0 is degraded.");
             Assert.Same(StateIcon("mErrorIcon"), TrayIcon.Icon);
+
+            // "Connected: {0} at {1}." given one argument falls back to the title too.
+            ServiceMessageEventArgs mismatched = new ServiceMessageEventArgs();
+            mismatched.SystemEvent.SystemState = SystemStateType.NonCriticalStorage;
+            mismatched.SystemEvent.EventDescription = StorageEventType.Insert;
+            mismatched.SystemEvent.EventArguments = new[] { "Disk0" };
+            mService.Publish(mismatched);
+            WaitFor(() => TrayIcon.Icon == StateIcon("mWarningIcon"));
+            Assert.Equal("Storage Manager", TrayIcon.Text);
+            mService.Publish(degraded);
+            WaitFor(() => TrayIcon.Text == "Volume Vol0 is degraded.");
 
             degraded.SystemEvent.SystemState = SystemStateType.StorageBusy;
             degraded.SystemEvent.EventArguments = new[] { new string('x', 60) };
@@ -204,6 +224,10 @@ namespace IAStorIcon.Tests
             close.PerformClick();
             Assert.Equal(subscribers - 1, mService.SubscriberCount);
             Assert.False(TrayIcon.Visible);
+
+            // Dispose after the link is gone ends without an error.
+            ((ClientBase<IPublisher>)Field(null, "mServerProxy")).Abort();
+            mTray.Dispose();
         }
     }
 }
