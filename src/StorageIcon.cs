@@ -453,11 +453,7 @@ namespace IAStorIcon
                     mIcon.Text = String.Format(CultureInfo.CurrentCulture, BalloonInfoFactory.GetStorageEventStringFromType(e.SystemEvent.EventDescription,PlatformString));
                 }
             }
-            catch (ArgumentException)
-            {
-                mIcon.Text = PlatformString;
-            }
-            catch (FormatException)
+            catch (Exception ex) when (ex is ArgumentException || ex is FormatException)
             {
                 mIcon.Text = PlatformString;
             }
@@ -888,11 +884,7 @@ namespace IAStorIcon
                     mServerProxy.Unsubscribe();
                     mServerProxy.Close();
                 }
-                catch (CommunicationException)
-                {
-                    mServerProxy.Abort();
-                }
-                catch (ObjectDisposedException)
+                catch (Exception ex) when (ex is CommunicationException || ex is ObjectDisposedException)
                 {
                     mServerProxy.Abort();
                 }
