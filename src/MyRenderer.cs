@@ -15,22 +15,22 @@ namespace IAStorIcon
             base.OnRenderItemCheck(e);
             if ((e != null) && (e.Item is ToolStripMenuItem) && SystemInformation.HighContrast)
             {
-                Color color1 = SystemColors.MenuHighlight;
+                Color highlight = SystemColors.MenuHighlight;
                 // A black highlight would hide the black frame, so white is used in its place.
-                if (color1.ToArgb() == Color.Black.ToArgb())
+                if (highlight.ToArgb() == Color.Black.ToArgb())
                 {
-                    color1 = Color.White;
+                    highlight = Color.White;
                 }
                 // The outer 20x20 box and the inner 18x18 box sit one pixel inside it, leaving a
                 // one-pixel frame; the check image is drawn at offset 5,3.
-                Rectangle rectangle1 = new Rectangle(3, 1, 20, 20);
-                Rectangle rectangle2 = new Rectangle(4, 2, 18, 18);
-                using (SolidBrush brush1 = new SolidBrush(SystemColors.WindowFrame))
+                Rectangle frameBox = new Rectangle(3, 1, 20, 20);
+                Rectangle innerBox = new Rectangle(4, 2, 18, 18);
+                using (SolidBrush frameBrush = new SolidBrush(SystemColors.WindowFrame))
                 {
-                    using (SolidBrush brush2 = new SolidBrush(color1))
+                    using (SolidBrush highlightBrush = new SolidBrush(highlight))
                     {
-                        e.Graphics.FillRectangle(brush1, rectangle1);
-                        e.Graphics.FillRectangle(brush2, rectangle2);
+                        e.Graphics.FillRectangle(frameBrush, frameBox);
+                        e.Graphics.FillRectangle(highlightBrush, innerBox);
                         e.Graphics.DrawImage(e.Image, new Point(5, 3));
                     }
                 }
