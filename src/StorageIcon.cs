@@ -108,14 +108,14 @@ namespace IAStorIcon
         private BalloonQueue mBalloonQueue;
 
         /// <summary>
-        /// Flag for lock used when trying to subscribe.
+        /// Lock used when trying to subscribe.
         /// </summary>
-        private readonly object myLock = new object();
+        private readonly object mSubscribeLock = new object();
 
         /// <summary>
-        /// Flag for lock used when trying to unsubscribe.
+        /// Lock used when stopping and unsubscribing.
         /// </summary>
-        private readonly object mIsStopping = new object();
+        private readonly object mStopLock = new object();
 
         /// <summary>
         /// Flag used to determine if trying to subscribe.
@@ -174,8 +174,7 @@ namespace IAStorIcon
             FileWatcher();
 
             // The custom renderer redraws check marks in high-contrast mode.
-            var morernder = new MyRenderer();
-            mMenu.Renderer = morernder; 
+            mMenu.Renderer = new MyRenderer();
         }
 
 
@@ -231,7 +230,7 @@ namespace IAStorIcon
             // The reconnect loop runs on a pool thread so the UI thread is not blocked while the
             // service is down; it sets icon and menu text on mMenu's thread, because Mono redraws
             // the icon there and fails when the icon changes under it.
-            // Set before the loop is queued and checked under myLock by Channel_ClosedOrFaulted,
+            // Set before the loop is queued and checked under mSubscribeLock by Channel_ClosedOrFaulted,
             // so faults raised before or while this loop runs do not queue another loop.
             mTryingSubscription = true;
             ThreadPool.QueueUserWorkItem(o =>
@@ -370,7 +369,7 @@ namespace IAStorIcon
         /// </summary>
         private void Channel_ClosedOrFaulted(object sender, EventArgs e)
         {
-            lock (myLock)
+            lock (mSubscribeLock)
             {
                 //If another thread isn't trying to re-subscribe to the service...
                 if (!mTryingSubscription)
@@ -769,9 +768,9 @@ namespace IAStorIcon
         {
             try
             {
-                // Holding mIsStopping makes Stop run one step at a time even when it is called
+                // Holding mStopLock makes Stop run one step at a time even when it is called
                 // from several threads.
-                lock (mIsStopping)
+                lock (mStopLock)
                 {
                     // Set first, so that a channel closing during unsubscribe does not start a
                     // reconnect, because trySubscription checks this flag.
