@@ -58,9 +58,8 @@ namespace IAStorIcon
         private static void domain_UnhandledException(Object sender, UnhandledExceptionEventArgs e)
         {
 
-            // The exception is only cast and not logged, and this handler does not stop the
-            // process from ending.
-            Exception except = e.ExceptionObject as Exception;
+            // The exception is not logged, and this handler does not stop the process from
+            // ending.
         }        
     }
 }

@@ -6,7 +6,6 @@ using System.IO;
 using System.Runtime;
 using System.ServiceModel;
 
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using IAStorCommon;
@@ -299,15 +298,10 @@ namespace IAStorIcon
 
 
                                     }
-                                    catch (CommunicationException cex)
+                                    catch (CommunicationException)
                                     {
-                                        // The string is built but never written anywhere; the
-                                        // exception is swallowed so the loop can retry after the
-                                        // same 5 second wait.
-                                        StringBuilder logStr = new StringBuilder();
-
-                                        logStr.AppendFormat("Communication Exception {0}", cex.Source);
-
+                                        // The exception is swallowed so the loop can retry after
+                                        // the same 5 second wait.
                                         tryRequired = true;
                                         Thread.Sleep(5000);
                                     }
@@ -395,10 +389,6 @@ namespace IAStorIcon
                 mMenu.BeginInvoke(new EventHandler<ServiceMessageEventArgs>(mPublisherClient_MessageEventHandler), sender, e);
                 return;
             }
-
-            StringBuilder logStr = new StringBuilder();
-
-            logStr.AppendFormat("TRAY got message with severity {0}", e.Severity.ToString());
 
             // The culture is set on this thread so the localised strings match the UI.
             L10NUtil.SetCulture();
