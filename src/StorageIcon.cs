@@ -581,11 +581,11 @@ namespace IAStorIcon
                     process.StartInfo.FileName = Application.StartupPath + "\\IAStorUI";
 
                     //Original Status
-                    int windowIndex1 = 0, windowIndex2 = 0;
+                    int windowIndex = 0, serverWindowIndex = 0;
 
                     //Launch IAStorUI[.EXE] if window does not exist
-                    if (!WindowsHelpers.WindowExists(IAStorIcon.L10N.IAStorIcon.I_1_0_1, ref windowIndex1) &&
-                        !WindowsHelpers.WindowExists(IAStorIcon.L10N.IAStorIcon.I_3_0_16, ref windowIndex2))
+                    if (!WindowsHelpers.WindowExists(IAStorIcon.L10N.IAStorIcon.I_1_0_1, ref windowIndex) &&
+                        !WindowsHelpers.WindowExists(IAStorIcon.L10N.IAStorIcon.I_3_0_16, ref serverWindowIndex))
                     {
                         process.Start();
                     }
