@@ -229,8 +229,9 @@ namespace IAStorIcon
             // The reconnect loop runs on a pool thread so the UI thread is not blocked while the
             // service is down; it sets icon and menu text on mMenu's thread, because Mono redraws
             // the icon there and fails when the icon changes under it.
-            // Set before the loop is queued and checked under mSubscribeLock by Channel_ClosedOrFaulted,
-            // so faults raised before or while this loop runs do not queue another loop.
+            // Set before the loop is queued and checked under mSubscribeLock by
+            // Channel_ClosedOrFaulted, so faults raised before or while this loop runs do not
+            // queue another loop.
             mTryingSubscription = true;
             ThreadPool.QueueUserWorkItem(o =>
             {
